@@ -1,5 +1,4 @@
-// The start: plays the engine's part. Builds the "main" and "game2" scenes in place of the engine's
-// scene files, registers them for Application.LoadLevel and walks a user's way through the game.
+// The start: builds the "main" and "game2" scenes in place of the engine's and walks through a game.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -12,7 +11,6 @@ public static class Program
 		Engine.Register("game2", BuildBattle);
 	}
 
-	// Loads the level and runs until its objects have started.
 	public static void Load(string level)
 	{
 		Application.LoadLevel(level);
@@ -66,7 +64,7 @@ public static class Program
 
 		var player = Make("Player").AddComponent<vp_FPPlayerEventHandler>();
 		player.Weapons = new[] { "1Pistol", "5AK47", "6Shotgun", "7Sniper" };
-		player.AddItem.Try("AmmoClip", 5); // left over from an earlier battle
+		player.AddItem.Try("AmmoClip", 5);
 		player.gameObject.AddComponent<vp_SimpleInventory>();
 		player.gameObject.AddComponent<vp_FPInput>();
 
@@ -121,10 +119,21 @@ public static class Program
 		shop.ownedButton = Make("OwnedButton", shop.gameObject);
 		shop.gunInfo = Add<UILabel>("GunInfo", shop.gameObject);
 		shop.coins = Add<UILabel>("Coins", shop.gameObject);
+		shop.guns = new[] { Make("6Shotgun", shop.rootCamera), Make("7Sniper", shop.rootCamera) };
+		shop.prices = new[] { 500, 2000 };
 		return root;
 	}
 
 	static void Print(string step, params object[] shown) => Console.WriteLine(step + ": " + string.Join(" | ", shown));
+
+	static void Shop(string button)
+	{
+		GameObject shop = GameObject.Find("Shop");
+		var gunShop = shop.GetComponent<GunShop>();
+		shop.SendMessage(button);
+		if (GameObject.Find("Shop") != null)
+			Print("Shop " + button + ": gun, coins, owned", gunShop.gunInfo.text, gunShop.coins.text, gunShop.ownedButton.activeSelf);
+	}
 
 	public static void Main()
 	{
@@ -133,13 +142,17 @@ public static class Program
 		GameObject menu = GameObject.Find("Menu");
 		var main = menu.GetComponent<MainController>();
 		Print("Main menu, enemies", main.enemyLabel.text);
+		menu.SendMessage("BuyMoreGuns");
+		foreach (string button in new[] { "Buy", "PrevGun", "NextGun", "BackFromPause" })
+			Shop(button);
+		Print("Shop closed: menu buttons", main.buttonsRoot.activeSelf);
 		menu.SendMessage("PlaySingle");
 		GameObject more = GameObject.Find("MoreEnemy");
 		more.SendMessage("OnPress", true);
 		Engine.Run(0.6f);
 		more.SendMessage("OnPress", false);
 		menu.SendMessage("ChooseDifficulty", GameObject.Find("Button_Hard"));
-		Print("MoreEnemy held 0.6 s, Hard chosen: enemies, damage", main.enemyLabel.text, GameSettings.ENEMY_DAMAGE_MULTIPLIER);
+		Print("MoreEnemy held, Hard: enemies, damage", main.enemyLabel.text, GameSettings.ENEMY_DAMAGE_MULTIPLIER);
 		menu.SendMessage("StartGame");
 		Print("Start game", main.loadLabel.text);
 		Engine.Run(0.5f);
@@ -153,13 +166,17 @@ public static class Program
 		player.HUDDamageFlash.Send(0.6f);
 		player.Health.Set(0.4f);
 		Engine.Run(0.5f);
-		Print("Pick-up and hit: message, health bar, red flash", ui.notificationMsg.text, ui.healthBar.value, ui.damageFlash.color.a);
+		Print("Pick-up, hit: message, health, flash", ui.notificationMsg.text, ui.healthBar.value, ui.damageFlash.color.a);
 		game.SendMessage("OnDrag", new Vector2(30, 0));
 		Engine.Frame();
 		Print("Drag right: weapon", ui.weaponSprite.spriteName);
 		game.SendMessage("OnClick");
 		Engine.Frame();
 		Print("Click: weapon", ui.weaponSprite.spriteName);
+		game.SendMessage("OnBuyGuns");
+		Print("Shop opened: HUD", ui.hudUI.activeSelf);
+		Shop("BackFromPause");
+		Print("Shop closed: HUD, controls", ui.hudUI.activeSelf, ui.mobileControlUI.activeSelf);
 		game.SendMessage("PauseGame");
 		Engine.Run(2f);
 		Print("Paused 2 s: time scale, timer", Time.timeScale, ui.timeCount.text);
@@ -172,9 +189,19 @@ public static class Program
 				.First(ai => !ai.Dead.Active).Dead.Active = true;
 			Engine.Frame();
 		}
-		Print("Every enemy killed, one a frame", ui.moneyLabel.text, ui.enemyCount.text, ui.endGameLabel.text);
+		Print("All killed", ui.moneyLabel.text, ui.enemyCount.text, ui.endGameLabel.text);
 		game.SendMessage("BackToMain");
 		Engine.Run(0.04f);
-		Print("Back to the main menu: enemies", GameObject.Find("Menu").GetComponent<MainController>().enemyLabel.text);
+		menu = GameObject.Find("Menu");
+		Print("Main menu: enemies", menu.GetComponent<MainController>().enemyLabel.text);
+		menu.SendMessage("BuyMoreGuns");
+		Shop("Buy");
+		Shop("BackFromPause");
+		menu.SendMessage("StartGame");
+		Engine.Run(0.5f);
+		game = GameObject.Find("Game");
+		game.SendMessage("OnDrag", new Vector2(30, 0));
+		Engine.Frame();
+		Print("Battle 2, drag right: weapon", game.GetComponent<GameUI>().weaponSprite.spriteName);
 	}
 }

@@ -57,6 +57,10 @@ public class GameController : MonoBehaviour
 				player.SetWeaponByName.Try( defaultWeapons[i] );
 		}
 		
+		// add the bought guns
+		foreach(string gun in GameSettings.OWNED_GUNS)
+			player.AddItem.Try(gun, 1);
+		
 		// Starts the weapon that is now current, so the player holds the first default gun after
 		// the inventory reset.
 		player.SetWeapon.TryStart( player.CurrentWeaponID.Get() );
@@ -142,6 +146,7 @@ public class GameController : MonoBehaviour
 			if(enemies[i].Dead.Active)
 			{
 				money += MONEY_PER_KILL;
+				GameSettings.COINS += MONEY_PER_KILL;
 				ui.SetMoneyAmount(money);
 				enemies.RemoveAt(i);
 				ui.SetEnemyCount(enemyCount -= 1);

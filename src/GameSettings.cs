@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 /// <summary>
 /// Static fields carry the menu's choices into the battle scene across level loads.
@@ -16,4 +17,8 @@ public class GameSettings
 	
 	// default AI damage number (multiplier)
 	public static float ENEMY_DAMAGE_MULTIPLIER = 1.0f;
+	
+	// coins from kills, spent in the gun shop on OWNED_GUNS
+	public static int COINS = 0;
+	public static List<string> OWNED_GUNS = new List<string>();
 }

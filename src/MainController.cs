@@ -47,6 +47,11 @@ public class MainController : MonoBehaviour
 	
 	public void BuyMoreGuns()
 	{
+		GameObject g = Instantiate(gunShopPrefab) as GameObject;
+		gunShop = g.GetComponentInChildren<GunShop>();
+		gunShop.SetReceiver(this.gameObject);
+		
+		buttonsRoot.SetActive(false);
 	}
 	
 	void OnCloseShop()

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's widgets: plain components that hold what src/ sets; nothing is drawn.
+// Stand-in for NGUI's widgets; nothing is drawn.
 using UnityEngine;
 
 public class UIWidget : MonoBehaviour
@@ -12,7 +12,7 @@ public class UILabel : UIWidget { public string text = ""; }
 public class UISprite : UIWidget
 {
 	public string spriteName;
-	public void MakePixelPerfect() { } // there is no art to take the size of
+	public void MakePixelPerfect() { }
 }
 
 public class UITexture : UIWidget { }
@@ -21,25 +21,22 @@ public class UISlider : MonoBehaviour { public float value = 1f; }
 
 public class UIGrid : MonoBehaviour
 {
-	public float cellWidth = 100f;
-
 	// Lays the active children out in a row.
 	public void Reposition()
 	{
 		int i = 0;
 		foreach (Transform child in transform)
 			if (child.gameObject.activeSelf)
-				child.localPosition = new Vector3(cellWidth * i++, 0, 0);
+				child.localPosition = new Vector3(100 * i++, 0, 0);
 	}
 }
 
-// Fades the widget's colour to the given one over the duration.
 public class TweenColor : MonoBehaviour
 {
 	Color from, to;
 	float duration, elapsed;
 
-	public static TweenColor Begin(GameObject go, float duration, Color color)
+	public static void Begin(GameObject go, float duration, Color color)
 	{
 		TweenColor tween = go.GetComponent<TweenColor>() ?? go.AddComponent<TweenColor>();
 		tween.from = go.GetComponent<UIWidget>().color;
@@ -47,7 +44,6 @@ public class TweenColor : MonoBehaviour
 		tween.duration = duration;
 		tween.elapsed = 0f;
 		tween.enabled = true;
-		return tween;
 	}
 
 	void Update()

@@ -1,8 +1,6 @@
-// Stand-in for the Unity engine: what src/ and the example call, run by a small host loop
-// (Engine.Frame, Engine.Run) in place of the engine's player. Nothing is drawn. Transforms apply
-// position and scale: rotations are stored, not applied; a new parent keeps the local values and
-// a position set on a child is taken as local.
-// Life-cycle messages and SendMessage are found by name through reflection.
+// Stand-in for the Unity engine, run by the host loop Engine.Frame/Run. Nothing is drawn.
+// Rotations are stored, not applied; a new parent keeps the local values, as does a position set on
+// a child. Messages are found by name through reflection.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,8 +15,7 @@ namespace UnityEngine
 	{
 		public virtual string name { get; set; }
 
-		// Copies the tree: each component new, public fields of values, strings, engine objects and
-		// arrays copied, references into the tree pointing at the copy.
+		// Public fields are copied; references into the tree point at the copy.
 		public static Object Instantiate(Object original)
 		{
 			var map = new Dictionary<Object, Object>();
@@ -171,7 +168,7 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		// The nearest enabled box collider (axis-aligned) of an active object along the ray.
+		// Boxes are axis-aligned.
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance)
 		{
 			hit = new RaycastHit();
@@ -278,7 +275,6 @@ namespace UnityEngine
 		public static void Quit() => hasQuit = true;
 	}
 
-	// The host loop: the scene, its coroutines and the frames.
 	public static class Engine
 	{
 		internal class Routine { public MonoBehaviour owner; public string name; public IEnumerator body; public int frame; public float until; }
@@ -288,10 +284,10 @@ namespace UnityEngine
 		static readonly Dictionary<string, Action> levels = new();
 		internal static string level;
 
-		// The builder that Application.LoadLevel(name) runs in place of the engine's scene file.
+		// The scene builder that Application.LoadLevel(name) runs.
 		public static void Register(string name, Action build) => levels[name] = build;
 
-		// Takes an object out of the scene: it only serves as a prefab to instantiate.
+		// Takes an object out of the scene, to serve as a prefab.
 		public static GameObject Prefab(GameObject g)
 		{
 			roots.Remove(g);
@@ -332,7 +328,6 @@ namespace UnityEngine
 				Frame(frame);
 		}
 
-		// Awakes and enables the behaviours of a tree that is on, disables those of one that is off.
 		internal static void Refresh(GameObject g, bool on)
 		{
 			on &= g.active;
@@ -375,7 +370,6 @@ namespace UnityEngine
 			Step(r);
 		}
 
-		// Runs a routine to its next yield: null waits a frame, WaitForSeconds waits game time.
 		static void Step(Routine r)
 		{
 			if (!r.body.MoveNext())

@@ -1,6 +1,5 @@
-// Stand-in for the first-person player and AI event handlers: each event is an object whose members
-// are delegates, bound by its handler. The player's handler binds them to a small inventory, the
-// weapons it carries (a weapon's id is its place in Weapons + 1), ammo per weapon and health.
+// Stand-in for the first-person player and AI event handlers: events are objects of delegates. The
+// player's are bound to a small inventory, its Weapons (id = place + 1), ammo and health.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -34,17 +33,15 @@ public class vp_FPPlayerEventHandler : MonoBehaviour
 	public vp_Value<int> CurrentWeaponID = new();
 	public vp_Value<string> CurrentWeaponName = new();
 	public vp_Value<int> CurrentWeaponAmmoCount = new();
-	public vp_Value<float> Health = new();
+	public vp_Value<float> Health = Stored(1f);
 	public vp_Activity Dead = new();
-	public vp_Value<bool> AllowGameplayInput = new();
+	public vp_Value<bool> AllowGameplayInput = Stored(true);
 	public vp_Message<string> HUDText = new();
 	public vp_Message<float> HUDDamageFlash = new();
 
 	readonly Dictionary<string, int> items = new();
 	readonly Dictionary<int, int> ammo = new();
 	int weapon;
-	float health = 1f;
-	bool allowInput = true;
 
 	public vp_FPPlayerEventHandler()
 	{
@@ -65,18 +62,17 @@ public class vp_FPPlayerEventHandler : MonoBehaviour
 		CurrentWeaponName.Get = () => weapon == 0 ? null : Weapons[weapon - 1];
 		CurrentWeaponAmmoCount.Get = () => ammo.GetValueOrDefault(weapon);
 		CurrentWeaponAmmoCount.Set = count => ammo[weapon] = count;
-		Health.Get = () => health;
+		Action<float> setHealth = Health.Set;
 		Health.Set = value =>
 		{
-			health = value;
-			if (health <= 0)
+			setHealth(value);
+			if (value <= 0)
 				Dead.Active = true;
 		};
-		AllowGameplayInput.Get = () => allowInput;
-		AllowGameplayInput.Set = value => allowInput = value;
 	}
 
-	// The next weapon held, step places on or back, wrapping around.
+	static vp_Value<T> Stored<T>(T value) => new() { Get = () => value, Set = v => value = v };
+
 	bool SetWeaponAfter(int step)
 	{
 		int n = Weapons.Length;
@@ -86,7 +82,6 @@ public class vp_FPPlayerEventHandler : MonoBehaviour
 		return false;
 	}
 
-	// Binds the target's message handlers to the HUDText and HUDDamageFlash messages.
 	public void Register(object target)
 	{
 		HUDText.Send = (Action<string>)Delegate.CreateDelegate(typeof(Action<string>), target, "OnMessage_HUDText");

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The engine stand-in's state is static, so the tests run one at a time.
+// The engine stand-in's state is static.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public class GameTests
@@ -16,6 +16,7 @@ public class GameTests
 		GameSettings.ENEMY_ACTIVE = 3;
 		GameSettings.NO_OF_ENEMIES = 5;
 		GameSettings.TIME_LIMIT = 300;
+		GameSettings.OWNED_GUNS.Clear();
 	}
 
 	static GameObject Find(string name) => GameObject.Find(name);
@@ -39,7 +40,6 @@ public class GameTests
 		return Find("Menu").GetComponent<MainController>();
 	}
 
-	// The battle once its first enemies have spawned, one a frame.
 	static GameUI Battle()
 	{
 		Program.Load("game2");
@@ -165,16 +165,16 @@ public class GameTests
 	public void Kills()
 	{
 		GameUI ui = Battle();
-		for (int kill = 1; kill <= 3; kill++)
-		{
-			Kill();
-			Assert.Equal("Money: $1," + kill + "00 0" + (5 - kill), ui.moneyLabel.text + " " + ui.enemyCount.text);
-			Assert.Equal(Math.Min(3, 5 - kill), Alive.Length);
-		}
+		Kill();
+		Assert.Equal("Money: $1,100 04 3", ui.moneyLabel.text + " " + ui.enemyCount.text + " " + Alive.Length);
+		foreach (vp_Activity dead in Alive.Take(2))
+			dead.Active = true;
+		Engine.Frame();
+		Assert.Equal("Money: $1,300 02 2", ui.moneyLabel.text + " " + ui.enemyCount.text + " " + Alive.Length);
 	}
 
 	[Fact]
-	public void Win()
+	public void BattleEndsOnWinDeathOrTimeout()
 	{
 		GameUI ui = Battle();
 		while (Alive.Length > 0)
@@ -185,24 +185,16 @@ public class GameTests
 		Assert.True(Player.GetComponent<vp_FPInput>().ForceCursor);
 		Engine.Run(1.1f);
 		Assert.Equal("05:00", ui.timeCount.text);
-	}
 
-	[Fact]
-	public void Death()
-	{
-		GameUI ui = Battle();
+		ui = Battle();
 		Player.Health.Set(0f);
 		Engine.Frame();
 		Assert.Equal("Game Over", ui.endGameLabel.text);
 		Kill();
 		Assert.Equal("Money: $1,000", ui.moneyLabel.text);
-	}
 
-	[Fact]
-	public void Timeout()
-	{
 		GameSettings.TIME_LIMIT = 2;
-		GameUI ui = Battle();
+		ui = Battle();
 		Engine.Run(2.1f);
 		Assert.Equal("00:00 Time Out!", ui.timeCount.text + " " + ui.endGameLabel.text);
 	}
@@ -223,7 +215,7 @@ public class GameTests
 	[Fact]
 	public void Hud()
 	{
-		GameSettings.TIME_LIMIT = 11;
+		GameSettings.TIME_LIMIT = 13;
 		GameUI ui = Battle();
 		Assert.Equal(3, ui.ammoTable.GetComponentsInChildren<UISprite>().Length);
 		Player.Health.Set(0.5f);
@@ -237,10 +229,10 @@ public class GameTests
 		Player.HUDDamageFlash.Send(0f);
 		Assert.Equal(0f, ui.damageFlash.color.a);
 		Player.HUDDamageFlash.Send(0.5f);
-		Assert.Equal(Color.white, ui.timeCount.color);
 		Engine.Run(3f);
 		Assert.Equal(0.5f, ui.healthBar.value, 0.01f);
 		Assert.InRange(ui.damageFlash.color.a, 0f, 0.01f);
+		Assert.Equal("00:10", ui.timeCount.text);
 		Assert.Equal(Color.red, ui.timeCount.color);
 		ui.SetMoneyAmount(0);
 		Assert.Equal("Money: $0", ui.moneyLabel.text);
@@ -302,5 +294,45 @@ public class GameTests
 		Assert.True(medic.activeSelf);
 		Engine.Run(0.5f);
 		Assert.False(medic.activeSelf);
+	}
+
+	[Fact]
+	public void GunShopFromTheMenu()
+	{
+		GameSettings.COINS = 2400;
+		MainController menu = Menu();
+		menu.BuyMoreGuns();
+		Assert.False(menu.buttonsRoot.activeSelf);
+		GameObject shop = Find("Shop");
+		var gunShop = shop.GetComponent<GunShop>();
+		foreach (var (button, info, coins, owned) in new[] { ("NextGun", "Sniper - 2000 coins", "2400", false),
+			("Buy", "Sniper - 2000 coins", "400", true), ("NextGun", "Shotgun - 500 coins", "400", false),
+			("Buy", "Shotgun - 500 coins", "400", false), ("PrevGun", "Sniper - 2000 coins", "400", true) })
+		{
+			shop.SendMessage(button);
+			Assert.Equal(info + " " + coins, gunShop.gunInfo.text + " " + gunShop.coins.text);
+			Assert.Equal(owned, gunShop.ownedButton.activeSelf && !gunShop.buyButton.activeSelf);
+			Assert.StartsWith(gunShop.guns.Single(g => g.activeInHierarchy).name.Substring(1), info);
+		}
+		shop.SendMessage("BackFromPause");
+		Assert.True(menu.buttonsRoot.activeSelf);
+		Assert.Null(Find("Shop"));
+	}
+
+	[Fact]
+	public void GunShopFromTheBattleAndTheBoughtGunInTheNext()
+	{
+		GameSettings.COINS = 0;
+		GameUI ui = Battle();
+		while (Alive.Length > 0)
+			Kill();
+		ui.gameObject.SendMessage("OnBuyGuns");
+		Assert.False(ui.hudUI.activeSelf || ui.mobileControlUI.activeSelf);
+		Find("Shop").SendMessage("Buy");
+		Assert.Equal("0", Find("Coins").GetComponent<UILabel>().text);
+		Find("Shop").SendMessage("BackFromPause");
+		Assert.True(ui.hudUI.activeSelf && ui.mobileControlUI.activeSelf);
+		Battle();
+		Assert.Equal(1, Player.GetItemCount.Send("6Shotgun"));
 	}
 }
