@@ -39,7 +39,7 @@ public class Spawner
 		int groupSize = Mathf.FloorToInt(grounds.Length/count);
 
 		for(int i = 0; i < count; i++){			
-			GameObject newPirate = InstantiatePrefab(pointsRoot!=null?pointsRoot.parent:null);
+			GameObject newSpawn = InstantiatePrefab(pointsRoot!=null?pointsRoot.parent:null);
 
 			bool invalid = false;
 			Vector3 pos = Vector3.zero;
@@ -80,7 +80,7 @@ public class Spawner
 					invalid = true;
 				}
 
-				if(!invalid && newPirate.tag == "Enemy")
+				if(!invalid && newSpawn.tag == "Enemy")
 				{
 					// Enemies must be at least MIN_DISTANCE from the world origin.
 					invalid = Vector3.Distance(pos, Vector3.zero) < MIN_DISTANCE;
@@ -89,10 +89,10 @@ public class Spawner
 
 			} while (invalid);
 			
-			newPirate.transform.position = pos + new Vector3(0, HEIGHT_OFFSET, 0);
-			newPirate.transform.rotation = Quaternion.Euler(new Vector3(0, Random.Range(0f, 360f), 0));
+			newSpawn.transform.position = pos + new Vector3(0, HEIGHT_OFFSET, 0);
+			newSpawn.transform.rotation = Quaternion.Euler(new Vector3(0, Random.Range(0f, 360f), 0));
 			
-			spawns.Add(newPirate);
+			spawns.Add(newSpawn);
 		}
 	}
 	
