@@ -36,7 +36,7 @@ public class Spawner
 		// Integer division gives each copy its own slice of grounds. For example, 10 grounds and 3
 		// copies give a size of 3, so copy i draws from indices 3i to 3i+2 and the tenth ground is
 		// never used.
-		int groupSize = Mathf.FloorToInt(grounds.Length/count);
+		int groupSize = grounds.Length/count;
 
 		for(int i = 0; i < count; i++){			
 			GameObject newSpawn = InstantiatePrefab(pointsRoot!=null?pointsRoot.parent:null);

@@ -235,7 +235,6 @@ namespace UnityEngine
 	{
 		public static int Min(int a, int b) => Math.Min(a, b);
 		public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
-		public static int FloorToInt(float f) => (int)Math.Floor(f);
 		public static float Lerp(float a, float b, float t) => a + (b - a) * Math.Clamp(t, 0f, 1f);
 	}
 
